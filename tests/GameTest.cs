@@ -1,0 +1,58 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// GUIScript's static events and the engine's scene are shared: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts the game as the start does, with saves in a folder of its own, and plays it
+/// with the start's input lines.</summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string DataPath = Directory.CreateTempSubdirectory("phys").FullName;
+    private readonly TextWriter console = Console.Out;
+    private readonly StringWriter output = new StringWriter();
+
+    protected GameTest()
+    {
+        foreach (string name in new[] { "OnSimulate", "OnSimulateEnd", "toggleEditMode", "toggleSimulationMode" })
+            typeof(GUIScript).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Console.SetOut(output);
+        Host.PersistentDataPath = DataPath;
+        GameScene.Start();
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        Directory.Delete(DataPath, true);
+    }
+
+    /// <summary>Runs the lines and returns what they printed.</summary>
+    protected string Play(params string[] lines)
+    {
+        int start = output.GetStringBuilder().Length;
+        foreach (string line in lines) Player.Run(line);
+        return output.ToString().Substring(start);
+    }
+
+    protected static GameObject Find(string path) => Player.Find(path);
+
+    /// <summary>The line that points the mouse at the object, as read off `show`.</summary>
+    protected static string MouseAt(GameObject target)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
+        return string.Format(CultureInfo.InvariantCulture, "mouse {0:F1} {1:F1}", screen.x, screen.y);
+    }
+
+    protected static AssemblyManagementScript Assembly => GameObject.Find("MainAssembly").GetComponent<AssemblyManagementScript>();
+
+    protected static GameObject[] Elements => GameObject.Find("MainAssembly").transform.Cast<Transform>().Select(t => t.gameObject).ToArray();
+
+    protected static T Private<T>(object owner, string field)
+        => (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+}
