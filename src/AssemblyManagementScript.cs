@@ -329,8 +329,6 @@ public class AssemblyManagementScript : MonoBehaviour {
                         // frame.
                         DeleteSceneObject(AssemblyElements[i]);
                     }
-                    // Only one element is tested per frame in delete mode.
-                    yield return null;
                 }
             }
             mode = gUIScript.GetMode();
@@ -456,6 +454,9 @@ public class AssemblyManagementScript : MonoBehaviour {
             } else if(node.transform.parent.parent.gameObject.GetComponent<ProjectileScript>() != null) {
                 ProjectileScript TempPS = PlaceableObject.GetComponent<ProjectileScript>();
                 TempPS.UpdateLocalPosition();
+            } else if(node.transform.parent.parent.gameObject.GetComponent<TrackScript>() != null) {
+                TrackScript TempTS = PlaceableObject.GetComponent<TrackScript>();
+                TempTS.UpdateLocalPosition();
             } else {
                 Debug.Log("Fatal error: Object type not found!");
             }

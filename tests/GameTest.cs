@@ -49,6 +49,14 @@ public abstract class GameTest : IDisposable
         return string.Format(CultureInfo.InvariantCulture, "mouse {0:F1} {1:F1}", screen.x, screen.y);
     }
 
+    protected static Vector3 OnScreen(GameObject target)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
+        return new Vector3(screen.x, screen.y, 0);
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"expected {expected}, was {actual}");
+
     protected static AssemblyManagementScript Assembly => GameObject.Find("MainAssembly").GetComponent<AssemblyManagementScript>();
 
     protected static GameObject[] Elements => GameObject.Find("MainAssembly").transform.Cast<Transform>().Select(t => t.gameObject).ToArray();

@@ -19,7 +19,7 @@ public class StartTests : GameTest
         Assert.NotNull(Find("/Canvas/EditPanel"));
         Play("wait 2", "key 7", "wait 60");
         Assert.True(Camera.main.orthographic);
-        Assert.Equal(new Vector3(0, 10, 0), Camera.main.transform.position);
+        Assert.True(new Vector3(0, 10, 0) == Camera.main.transform.position);
     }
 
     [Fact]

@@ -1,0 +1,200 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class EditTests : GameTest
+{
+    public EditTests() => Play("click /Canvas/SimulationPanel/EditButton", "wait 2");
+
+    /// <summary>Places an element from its button at a screen point and returns it.</summary>
+    protected GameObject Place(string button, int x, int y)
+    {
+        Play("click /Canvas/EditPanel/" + button, $"mouse {x} {y}", "press", "release");
+        return Elements.Last();
+    }
+
+    protected static GameObject Node(GameObject element, int n)
+        => n == 1 ? element.GetComponent<NodeConnectionScript>().NodeObj01 : element.GetComponent<NodeConnectionScript>().NodeObj02;
+
+    protected static List<GameObject> Joins(GameObject node) => node.transform.parent.parent.GetComponent<NodeConnectionScript>().GetNodeList(node);
+
+    protected static string Type(GameObject node) => node.transform.parent.parent.GetComponent<NodeConnectionScript>().GetNodeType(node);
+
+    /// <summary>Presses on a node, moves the mouse through the given lines and releases.</summary>
+    protected void Drag(GameObject node, params string[] moves)
+    {
+        Play(MouseAt(node), "press");
+        Play(moves);
+        Play("release", "wait 2");
+    }
+
+    protected void Mode(string option) => Play("choose /Canvas/EditPanel/ModeDropdown " + option);
+
+    protected void PressOn(GameObject node) => Play(MouseAt(node), "press", "release", "wait 2");
+
+    [Fact]
+    public void PlacedElementFollowsTheMouseAtDepthTenUntilPressed()
+    {
+        Play("click /Canvas/EditPanel/ProjectileButton", "mouse 300 200", "wait 2");
+        GameObject projectile = Elements.Single();
+        Near(new Vector3(300, 200, 10), Camera.main.WorldToScreenPoint(projectile.transform.position));
+        Play("press", "mouse 500 500", "wait 2");
+        Near(new Vector3(300, 200, 10), Camera.main.WorldToScreenPoint(projectile.transform.position));
+        Assert.Equal(new[] { Node(projectile, 1), Node(projectile, 2) }, Private<List<GameObject>>(Assembly, "Node"));
+    }
+
+    [Fact]
+    public void DraggedTrackNodeStretchesTheTrackAndJoinsTheNodeItSnapsOnto()
+    {
+        GameObject beam = Place("StructureElementButton", 250, 300);
+        GameObject track = Place("TrackButton", 550, 300);
+        Drag(Node(track, 1), "mouse 450 300", MouseAt(Node(beam, 2)));
+        Near(Node(beam, 2).transform.position, Node(track, 1).transform.position);
+        Assert.Equal(new[] { Node(beam, 2) }, Joins(Node(track, 1)));
+        Assert.Equal(new[] { Node(track, 1) }, Joins(Node(beam, 2)));
+        Transform rectangle = track.transform.GetChild(1);
+        Vector3 from = Node(track, 1).transform.position, to = Node(track, 2).transform.position;
+        Near((from + to) / 2, rectangle.position);
+        Assert.Equal(Vector3.Distance(from, to), rectangle.localScale.z, 4);
+        Vector3 end = rectangle.position + rectangle.rotation * new Vector3(0, 0, rectangle.localScale.z / 2);
+        Assert.True(end == from || end == to, $"the rectangle's end {end} is on neither node");
+    }
+
+    [Fact]
+    public void NodeDraggedOutOfRangeAgainIsParted()
+    {
+        GameObject left = Place("StructureElementButton", 250, 300);
+        GameObject right = Place("StructureElementButton", 550, 300);
+        Drag(Node(right, 1), MouseAt(Node(left, 2)), "mouse 450 200", "mouse 460 190");
+        Assert.Empty(Joins(Node(right, 1)));
+        Assert.Empty(Joins(Node(left, 2)));
+        Near(new Vector3(460, 190, 0), OnScreen(Node(right, 1)));
+    }
+
+    [Fact]
+    public void DraggedProjectileKeepsItsNodesHalfAUnitApartAroundTheBall()
+    {
+        GameObject projectile = Place("ProjectileButton", 400, 300);
+        Drag(Node(projectile, 2), "mouse 420 320", "mouse 450 350");
+        Vector3 node1 = Node(projectile, 1).transform.position, node2 = Node(projectile, 2).transform.position;
+        Near(new Vector3(450, 350, 0), OnScreen(Node(projectile, 2)));
+        Near(node2 - new Vector3(0, 0, 0.5f), node1);
+        Near(node1 + new Vector3(0, 0, 0.25f), projectile.transform.GetChild(1).position);
+    }
+
+    [Fact]
+    public void ModeDropdownSetsEachMode()
+    {
+        string[] options = { "Select Pivot", "Select Anchor", "Select Split Joint", "Delete", "Build" };
+        string[] modes = { "Pivot", "Anchor", "SplitJoint", "Delete", "Build" };
+        GUIScript gui = GameObject.Find("Canvas").GetComponent<GUIScript>();
+        for (int i = 0; i < options.Length; i++)
+        {
+            Mode(options[i]);
+            Assert.Equal(modes[i], gui.GetMode());
+        }
+    }
+
+    [Fact]
+    public void PivotPressMarksBothJoinedNodesAndASecondPressFromEitherSideUnmarksThem()
+    {
+        GameObject left = Place("StructureElementButton", 250, 300);
+        GameObject right = Place("StructureElementButton", 550, 300);
+        Drag(Node(right, 1), MouseAt(Node(left, 2)));
+        Mode("Select Pivot");
+        PressOn(Node(right, 1));
+        Assert.Equal("Pivot", Type(Node(right, 1)));
+        Assert.Equal("Pivot", Type(Node(left, 2)));
+        Assert.Equal("PivotPointMaterial", Node(left, 2).GetComponent<MeshRenderer>().material.name);
+        Assert.Equal(new[] { Node(right, 1), Node(left, 2) }, Private<List<GameObject[]>>(Assembly, "Pivots").Single());
+        PressOn(Node(left, 2));
+        Assert.Equal("Standard", Type(Node(right, 1)));
+        Assert.Empty(Private<List<GameObject[]>>(Assembly, "Pivots"));
+        // The partner's own script finds the pair stored the other way round.
+        PressOn(Node(left, 2));
+        right.GetComponent<NodeConnectionScript>().UpdateNodeType(Node(right, 1), "Pivot");
+        Assert.Equal("Standard", Type(Node(right, 1)));
+        Assert.Equal("NodePointMaterial", Node(right, 1).GetComponent<MeshRenderer>().material.name);
+        Assert.Empty(Private<List<GameObject[]>>(Assembly, "Pivots"));
+    }
+
+    [Fact]
+    public void AnchorSpreadsToEveryJoinedNodeAndBack()
+    {
+        GameObject left = Place("StructureElementButton", 250, 300);
+        GameObject right = Place("StructureElementButton", 550, 300);
+        Drag(Node(right, 1), MouseAt(Node(left, 2)));
+        Mode("Select Anchor");
+        PressOn(Node(left, 2));
+        Assert.Equal(new[] { "Anchor", "Anchor", "Standard" }, new[] { Type(Node(left, 2)), Type(Node(right, 1)), Type(Node(left, 1)) });
+        Assert.Equal(new[] { Node(left, 2), Node(right, 1) }, Private<List<GameObject>>(Assembly, "Anchors"));
+        PressOn(Node(left, 2));
+        Assert.Equal(new[] { "Standard", "Standard" }, new[] { Type(Node(left, 2)), Type(Node(right, 1)) });
+        Assert.Empty(Private<List<GameObject>>(Assembly, "Anchors"));
+    }
+
+    [Fact]
+    public void StackedNodesAllListEachOtherAndCannotBecomeAPivot()
+    {
+        GameObject a = Place("StructureElementButton", 200, 300);
+        GameObject b = Place("StructureElementButton", 400, 450);
+        GameObject c = Place("TrackButton", 600, 300);
+        Drag(Node(b, 1), MouseAt(Node(a, 2)));
+        Drag(Node(c, 1), MouseAt(Node(a, 2)));
+        Assert.Equal(new[] { Node(b, 1), Node(c, 1) }, Joins(Node(a, 2)).OrderBy(n => n.GetInstanceID()));
+        Assert.Equal(new[] { Node(a, 2), Node(c, 1) }, Joins(Node(b, 1)).OrderBy(n => n.GetInstanceID()));
+        Assert.Equal(new[] { Node(a, 2), Node(b, 1) }, Joins(Node(c, 1)).OrderBy(n => n.GetInstanceID()));
+        Mode("Select Split Joint");
+        PressOn(Node(a, 2));
+        Assert.Equal("Standard", Type(Node(a, 2)));
+        Assert.StartsWith("Error: Pivots and split joints must only be between 2 nodes.", Find("/Canvas/NoticePanel/Window/Message").GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void NodeDoesNotSnapOntoAPivot()
+    {
+        GameObject left = Place("StructureElementButton", 200, 300);
+        GameObject right = Place("StructureElementButton", 400, 450);
+        GameObject third = Place("StructureElementButton", 600, 300);
+        Drag(Node(right, 1), MouseAt(Node(left, 2)));
+        Mode("Select Pivot");
+        PressOn(Node(left, 2));
+        Mode("Build");
+        Drag(Node(third, 1), MouseAt(Node(left, 2)));
+        Assert.Empty(Joins(Node(third, 1)));
+        Assert.Equal(new[] { Node(right, 1) }, Joins(Node(left, 2)));
+    }
+
+    [Fact]
+    public void DeletePressRemovesTheElementUnderThePointer()
+    {
+        GameObject first = Place("StructureElementButton", 200, 300);
+        GameObject middle = Place("TrackButton", 400, 450);
+        GameObject last = Place("ProjectileButton", 600, 300);
+        Drag(Node(middle, 1), MouseAt(Node(first, 2)));
+        Mode("Delete");
+        Play("wait 2", MouseAt(middle.transform.GetChild(1).gameObject), "press", "release", "wait 2");
+        Assert.True(middle == null);
+        Assert.Equal(new[] { first, last }, Elements);
+        Assert.Empty(Joins(Node(first, 2)));
+        Assert.DoesNotContain(Node(middle, 1), Private<List<GameObject>>(Assembly, "Node"));
+    }
+
+    [Fact]
+    public void ViewKeysMoveTheCameraOnlyAfterEditMode()
+    {
+        GameScene.Start();
+        Play("key 7", "wait 60");
+        Near(new Vector3(10, 10, 10), Camera.main.transform.position);
+        Play("click /Canvas/SimulationPanel/EditButton", "wait 2", "key [4]", "wait 60");
+        Near(new Vector3(0, 0, 10), Camera.main.transform.position);
+        Assert.True(Camera.main.orthographic);
+        Play("key 5", "wait 60");
+        Near(new Vector3(10, 10, 10), Camera.main.transform.position);
+        Assert.False(Camera.main.orthographic);
+        Play("click /Canvas/EditPanel/TopViewButton", "wait 60");
+        Near(new Vector3(0, 10, 0), Camera.main.transform.position);
+    }
+}
