@@ -108,7 +108,13 @@ public class ProjectileDropDownScript : MonoBehaviour, IPointerExitHandler, IPoi
 	**/
     public void OnSimulation()
     {
+        var SelectedOption = DD.value;
         UpdateDropdownOptions();
+        DD.value = SelectedOption;
+        if (ProjectilesList.Count > 0)
+        {
+            CurrentProjectile = ProjectilesList[DD.value];
+        }
         Debug.Log("Updating Graphs");
         UpdateGraphs();
         HideProjectileNumbers();

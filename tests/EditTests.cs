@@ -8,32 +8,6 @@ public class EditTests : GameTest
 {
     public EditTests() => Play("click /Canvas/SimulationPanel/EditButton", "wait 2");
 
-    /// <summary>Places an element from its button at a screen point and returns it.</summary>
-    protected GameObject Place(string button, int x, int y)
-    {
-        Play("click /Canvas/EditPanel/" + button, $"mouse {x} {y}", "press", "release");
-        return Elements.Last();
-    }
-
-    protected static GameObject Node(GameObject element, int n)
-        => n == 1 ? element.GetComponent<NodeConnectionScript>().NodeObj01 : element.GetComponent<NodeConnectionScript>().NodeObj02;
-
-    protected static List<GameObject> Joins(GameObject node) => node.transform.parent.parent.GetComponent<NodeConnectionScript>().GetNodeList(node);
-
-    protected static string Type(GameObject node) => node.transform.parent.parent.GetComponent<NodeConnectionScript>().GetNodeType(node);
-
-    /// <summary>Presses on a node, moves the mouse through the given lines and releases.</summary>
-    protected void Drag(GameObject node, params string[] moves)
-    {
-        Play(MouseAt(node), "press");
-        Play(moves);
-        Play("release", "wait 2");
-    }
-
-    protected void Mode(string option) => Play("choose /Canvas/EditPanel/ModeDropdown " + option);
-
-    protected void PressOn(GameObject node) => Play(MouseAt(node), "press", "release", "wait 2");
-
     [Fact]
     public void PlacedElementFollowsTheMouseAtDepthTenUntilPressed()
     {
