@@ -140,9 +140,9 @@ public class LoadScript : MonoBehaviour
                 // A load is always processed in edit mode. If the GUI was not editing, the
                 // assembly is put into edit mode and, after it is registered, the GUI is switched
                 // back to simulation.
+                LoadedObject.GetComponent<AssemblyManagementScript>().OnEditMode();
                 if (!gUIScript.isEditing())	//Ensure the assembly is in edit mode for updating its saveable status.
                 {
-                    LoadedObject.GetComponent<AssemblyManagementScript>().OnEditMode();
                     WasEdit = true;
                 }
                 gUIScript.setMainAssembly(LoadedObject);
