@@ -164,3 +164,15 @@ public class SimulationTests : GameTest
         Assert.Empty(Numbers());
     }
 }
+
+public class EmptyGraphTests : GameTest
+{
+    [Fact]
+    public void GraphWithNoProjectilePlotsNothing()
+    {
+        Play("click /Canvas/SimulationPanel/EditButton", "wait 2", "click /Canvas/EditPanel/StructureElementButton", "mouse 400 300", "press", "release",
+            "click /Canvas/EditPanel/SimulateButton", "click /Canvas/SimulationPanel/StartButton", "wait 30");
+        Assert.Equal(0, Find("/Canvas/GraphingPanel1/MaskWindow/Background").transform.childCount);
+        Assert.Null(Find("/Canvas/GraphingPanel1/Title"));
+    }
+}
