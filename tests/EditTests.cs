@@ -8,6 +8,15 @@ public class EditTests : GameTest
 {
     public EditTests() => Play("click /Canvas/SimulationPanel/EditButton", "wait 2");
 
+    /// <summary>Two structure elements, the right one's node 1 dragged onto the left one's node 2.</summary>
+    private (GameObject, GameObject) JoinedPair()
+    {
+        GameObject left = Place("StructureElementButton", 250, 300);
+        GameObject right = Place("StructureElementButton", 550, 300);
+        Drag(Node(right, 1), MouseAt(Node(left, 2)));
+        return (left, right);
+    }
+
     [Fact]
     public void PlacedElementFollowsTheMouseAtDepthTenUntilPressed()
     {
@@ -74,9 +83,7 @@ public class EditTests : GameTest
     [Fact]
     public void PivotPressMarksBothJoinedNodesAndASecondPressFromEitherSideUnmarksThem()
     {
-        GameObject left = Place("StructureElementButton", 250, 300);
-        GameObject right = Place("StructureElementButton", 550, 300);
-        Drag(Node(right, 1), MouseAt(Node(left, 2)));
+        (GameObject left, GameObject right) = JoinedPair();
         Mode("Select Pivot");
         PressOn(Node(right, 1));
         Assert.Equal("Pivot", Type(Node(right, 1)));
@@ -97,9 +104,7 @@ public class EditTests : GameTest
     [Fact]
     public void AnchorSpreadsToEveryJoinedNodeAndBack()
     {
-        GameObject left = Place("StructureElementButton", 250, 300);
-        GameObject right = Place("StructureElementButton", 550, 300);
-        Drag(Node(right, 1), MouseAt(Node(left, 2)));
+        (GameObject left, GameObject right) = JoinedPair();
         Mode("Select Anchor");
         PressOn(Node(left, 2));
         Assert.Equal(new[] { "Anchor", "Anchor", "Standard" }, new[] { Type(Node(left, 2)), Type(Node(right, 1)), Type(Node(left, 1)) });
@@ -117,9 +122,8 @@ public class EditTests : GameTest
         GameObject c = Place("TrackButton", 600, 300);
         Drag(Node(b, 1), MouseAt(Node(a, 2)));
         Drag(Node(c, 1), MouseAt(Node(a, 2)));
-        Assert.Equal(new[] { Node(b, 1), Node(c, 1) }, Joins(Node(a, 2)).OrderBy(n => n.GetInstanceID()));
-        Assert.Equal(new[] { Node(a, 2), Node(c, 1) }, Joins(Node(b, 1)).OrderBy(n => n.GetInstanceID()));
-        Assert.Equal(new[] { Node(a, 2), Node(b, 1) }, Joins(Node(c, 1)).OrderBy(n => n.GetInstanceID()));
+        GameObject[] stack = { Node(a, 2), Node(b, 1), Node(c, 1) };
+        foreach (GameObject node in stack) Assert.True(stack.Except(new[] { node }).ToHashSet().SetEquals(Joins(node)));
         Mode("Select Split Joint");
         PressOn(Node(a, 2));
         Assert.Equal("Standard", Type(Node(a, 2)));

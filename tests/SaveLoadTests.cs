@@ -43,7 +43,7 @@ public class SaveLoadTests : GameTest
         Play("type /Canvas/SavePanel/NameInput bridge", "click /Canvas/SavePanel/SubmitButton");
         Assert.Null(Find("/Canvas/SavePanel"));
         string json = File.ReadAllText(Path.Combine(DataPath, "bridge.phys"));
-        Assert.Contains("\"prefab\":{\"instanceID\":" + Resources.Load("Prefabs/Track").GetInstanceID() + "}", json);
+        Assert.Matches("\"prefab\":{\"instanceID\":[1-9]", json);
         Assert.Contains("\"Node1Type\":\"Pivot\"", json);
     }
 

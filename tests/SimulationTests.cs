@@ -43,7 +43,7 @@ public class SimulationTests : GameTest
         Assert.True(Body(ball).isKinematic);
         Assert.False(Body(freeBall).isKinematic);
         ConfigurableJoint hinge = Elements.Select(s => s.GetComponent<ConfigurableJoint>()).Single(j => j != null);
-        Assert.Equal(new[] { Body(beam), Body(arm) }.OrderBy(b => b.GetInstanceID()), new[] { hinge.GetComponent<Rigidbody>(), hinge.connectedBody }.OrderBy(b => b.GetInstanceID()));
+        Assert.True(new[] { Body(beam), Body(arm) }.ToHashSet().SetEquals(new[] { hinge.GetComponent<Rigidbody>(), hinge.connectedBody }));
         Assert.Equal(ConfigurableJointMotion.Locked, hinge.yMotion);
         Assert.Single(Elements, s => s.GetComponent<FixedJoint>() != null);
         Near(new Vector3(10, 10, 10), Camera.main.transform.position);

@@ -171,7 +171,7 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public Rect(float width, float height)
+        internal Rect(float width, float height)
         {
             this.width = width;
             this.height = height;

@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
 
-        public int GetInstanceID() => id;
-
         internal static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 
         public static bool operator ==(Object a, Object b)
