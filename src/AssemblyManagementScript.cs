@@ -221,6 +221,7 @@ public class AssemblyManagementScript : MonoBehaviour {
     }
 
     public void OnEditMode() {
+        StopAllCoroutines(); // Ends the CheckCurserPosition already running, so only one copy runs
         ShowAllSpecialNodes(); // Show all nodes for editing instead of only standard nodes
 
         EditMode = true;

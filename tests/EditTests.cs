@@ -115,6 +115,15 @@ public class EditTests : GameTest
     }
 
     [Fact]
+    public void NodeOfAnElementJustPlacedIsMarkedByOnePress()
+    {
+        GameObject beam = Place("StructureElementButton", 400, 300);
+        Mode("Select Anchor");
+        PressOn(Node(beam, 1));
+        Assert.Equal("AnchorPointMaterial", Node(beam, 1).GetComponent<MeshRenderer>().material.name);
+    }
+
+    [Fact]
     public void StackedNodesAllListEachOtherAndCannotBecomeAPivot()
     {
         GameObject a = Place("StructureElementButton", 200, 300);

@@ -243,6 +243,11 @@ namespace UnityEngine
             }
         }
 
+        internal static void StopRoutines(MonoBehaviour owner)
+        {
+            routines.RemoveAll(r => r.owner == owner);
+        }
+
         internal static void StopInactiveRoutines()
         {
             routines.RemoveAll(r => !Object.Alive(r.owner) || !r.owner.gameObject.activeInHierarchy);

@@ -176,6 +176,8 @@ namespace UnityEngine
         internal bool awoken, onEnableSent, startSent;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartRoutine(this, routine);
+
+        public void StopAllCoroutines() => Host.StopRoutines(this);
     }
 
     public class Transform : Component, IEnumerable
