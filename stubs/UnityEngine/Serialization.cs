@@ -47,21 +47,22 @@ namespace UnityEngine
         {
             if (typeof(Object).IsAssignableFrom(type)) return remap((Object)value);
             Type element = ElementType(type);
-            if (element != null)
-            {
-                IList source = (IList)value ?? Array.Empty<object>();
-                IList copy = type.IsArray ? Array.CreateInstance(element, source.Count) : (IList)Activator.CreateInstance(type);
-                for (int i = 0; i < source.Count; i++)
-                {
-                    object item = Copy(source[i], element, remap);
-                    if (type.IsArray) copy[i] = item; else copy.Add(item);
-                }
-                return copy;
-            }
+            if (element != null) return List(type, element, ((IList)value ?? Array.Empty<object>()).Cast<object>().Select(item => Copy(item, element, remap)).ToArray());
             if (!IsSerializedClass(type) || type.IsValueType) return value;
             object instance = Activator.CreateInstance(type, true);
             if (value != null) CopyFields(value, instance, remap);
             return instance;
+        }
+
+        /// <summary>A new array or List of the given type holding items.</summary>
+        private static IList List(Type type, Type element, object[] items)
+        {
+            IList list = type.IsArray ? Array.CreateInstance(element, items.Length) : (IList)Activator.CreateInstance(type);
+            for (int i = 0; i < items.Length; i++)
+            {
+                if (type.IsArray) list[i] = items[i]; else list.Add(items[i]);
+            }
+            return list;
         }
 
         private static void CopyFields(object from, object to, Func<Object, Object> remap)
@@ -140,16 +141,7 @@ namespace UnityEngine
                 return Host.objects.TryGetValue(id, out Object found) && Object.Alive(found) && type.IsInstanceOfType(found) ? found : null;
             }
             Type element = ElementType(type);
-            if (element != null)
-            {
-                object[] items = json.EnumerateArray().Select(item => Read(item, element)).ToArray();
-                IList list = type.IsArray ? Array.CreateInstance(element, items.Length) : (IList)Activator.CreateInstance(type);
-                for (int i = 0; i < items.Length; i++)
-                {
-                    if (type.IsArray) list[i] = items[i]; else list.Add(items[i]);
-                }
-                return list;
-            }
+            if (element != null) return List(type, element, json.EnumerateArray().Select(item => Read(item, element)).ToArray());
             if (type == typeof(string)) return json.GetString();
             if (type == typeof(bool)) return json.GetBoolean();
             if (type.IsEnum) return Enum.ToObject(type, json.GetInt32());
