@@ -136,7 +136,7 @@ public class EditTests : GameTest
         Mode("Select Split Joint");
         PressOn(Node(a, 2));
         Assert.Equal("Standard", Type(Node(a, 2)));
-        Assert.StartsWith("Error: Pivots and split joints must only be between 2 nodes.", Find("/Canvas/NoticePanel/Window/Message").GetComponent<Text>().text);
+        Assert.StartsWith("Error: Pivots and split joints must only be between 2 nodes.", Text("/Canvas/NoticePanel/Window/Message"));
     }
 
     [Fact]

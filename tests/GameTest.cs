@@ -43,6 +43,8 @@ public abstract class GameTest : IDisposable
 
     protected static GameObject Find(string path) => Player.Find(path);
 
+    protected static string Text(string path) => Find(path).GetComponent<UnityEngine.UI.Text>().text;
+
     /// <summary>The line that points the mouse at the object, as read off `show`.</summary>
     protected static string MouseAt(GameObject target)
     {

@@ -22,7 +22,7 @@ public class SaveLoadTests : GameTest
         Mode("Build");
     }
 
-    private static string Message => Find("/Canvas/NoticePanel/Window/Message").GetComponent<Text>().text;
+    private static string Message => Text("/Canvas/NoticePanel/Window/Message");
 
     private static string Listed(string panel)
         => string.Join(",", Find(panel + "/ScrollView/Viewport/Content").transform.Cast<Transform>().Select(b => b.GetComponentInChildren<Text>().text));

@@ -26,8 +26,6 @@ public class SimulationTests : GameTest
         PressOn(Node(ball, 2));
     }
 
-    private static string Text(string path) => Find(path).GetComponent<Text>().text;
-
     private static Rigidbody Body(GameObject element) => element.transform.parent.GetComponent<Rigidbody>();
 
     [Fact]
@@ -170,8 +168,9 @@ public class EmptyGraphTests : GameTest
     [Fact]
     public void GraphWithNoProjectilePlotsNothing()
     {
-        Play("click /Canvas/SimulationPanel/EditButton", "wait 2", "click /Canvas/EditPanel/StructureElementButton", "mouse 400 300", "press", "release",
-            "click /Canvas/EditPanel/SimulateButton", "click /Canvas/SimulationPanel/StartButton", "wait 30");
+        Play("click /Canvas/SimulationPanel/EditButton", "wait 2");
+        Place("StructureElementButton", 400, 300);
+        Play("click /Canvas/EditPanel/SimulateButton", "click /Canvas/SimulationPanel/StartButton", "wait 30");
         Assert.Equal(0, Find("/Canvas/GraphingPanel1/MaskWindow/Background").transform.childCount);
         Assert.Null(Find("/Canvas/GraphingPanel1/Title"));
     }

@@ -25,10 +25,9 @@ public class StartTests : GameTest
     [Fact]
     public void CloseButtonHidesTheNotice()
     {
-        Play("click /Canvas/SimulationPanel/EditButton", "wait 2", "choose /Canvas/EditPanel/ModeDropdown Select Pivot",
-            "click /Canvas/EditPanel/StructureElementButton", "mouse 400 300", "press", "release");
-        GameObject node = Elements[0].GetComponent<NodeConnectionScript>().NodeObj01;
-        Play(MouseAt(node), "press", "release", "wait 2");
+        Play("click /Canvas/SimulationPanel/EditButton", "wait 2");
+        Mode("Select Pivot");
+        PressOn(Node(Place("StructureElementButton", 400, 300), 1));
         Assert.NotNull(Find("/Canvas/NoticePanel"));
         Play("click /Canvas/NoticePanel/Window/CloseButton");
         Assert.Null(Find("/Canvas/NoticePanel"));
