@@ -3,14 +3,17 @@ using UnityEngine;
 [System.Serializable]
 public class AssemblyData {
     /// <summary>
-    /// Capacity caps a save at 100 elements; unused slots are serialized too.
+    /// Saving replaces the array with one sized to the assembly's elements.
     /// </summary>
     public AssemblyElement[] AssemblyElements = new AssemblyElement[100];
 }
 
 [System.Serializable]
 public class AssemblyElement {
-    public GameObject prefab;
+    /// <summary>
+    /// The prefab's Resources path, which stays the same from one game session to the next.
+    /// </summary>
+    public string prefabPath;
 
     public string Node1Type;
     public string Node2Type;

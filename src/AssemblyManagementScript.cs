@@ -79,6 +79,10 @@ public class AssemblyManagementScript : MonoBehaviour {
     }
 
     public void RemoveNode(GameObject node) {
+        if(Node.IndexOf(node) != -1) {
+            MouseDownFlag.RemoveAt(Node.IndexOf(node));
+            MouseOverFlag.RemoveAt(Node.IndexOf(node));
+        }
         Node.Remove(node);
         Node.TrimExcess();
     }
@@ -550,7 +554,7 @@ public class AssemblyManagementScript : MonoBehaviour {
     }
 
     private void CreateSubAssembly(List<GameObject> Child) {
-        GameObject ParentObj = Instantiate(SubAssemblyObject, new Vector3(0, 0, 0), new Quaternion(0,0,0,0));
+        GameObject ParentObj = Instantiate(SubAssemblyObject, new Vector3(0, 0, 0), Quaternion.identity);
         ParentObj.transform.parent = transform;
         SubAssembly.Add(ParentObj);
         for(int i = 0; i < Child.Count; i++) {

@@ -215,7 +215,7 @@ public class CameraManagementScript : MonoBehaviour
                     {
                         YMax = pos.y;
                     }
-                    else if ((pos.y < YMin) && (pos.y > 5))
+                    else if (pos.y < YMin)
                     {
                         YMin = pos.y;
                     }

@@ -95,7 +95,10 @@ public class GUIScript : MonoBehaviour {
 		simulating = false;
 		// StartButton is only set in SimulationRun, so stopping before any run has started has no
 		// button to show.
-		StartButton.SetActive(true);
+		if (StartButton != null)
+		{
+			StartButton.SetActive(true);
+		}
 		OnSimulateEnd();
 	}
 
@@ -179,7 +182,7 @@ public class GUIScript : MonoBehaviour {
 		SimulationPanel.SetActive(true);
 	    // Snapshots the assembly before simulating so edit or reset can restore it; it is kept
 	    // inactive until then.
-	    currentAssembly  = Instantiate(MainAssembly, new Vector3(0,0,0), new Quaternion(0,0,0,0));
+	    currentAssembly  = Instantiate(MainAssembly, new Vector3(0,0,0), Quaternion.identity);
 	    currentAssembly.SetActive(false);
 	    if (MainAssembly != null)
 	    {

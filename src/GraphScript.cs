@@ -176,6 +176,7 @@ public class GraphScript : MonoBehaviour
         ClearGraph();
         Simulating = true;
         Difference = 0;
+        StopAllCoroutines(); // Ends the last run's loop if it is still waiting, so one loop plots
         StartCoroutine(PlotPoints());
     }
 
@@ -197,6 +198,7 @@ public class GraphScript : MonoBehaviour
         BackgroundRect.sizeDelta = new Vector2(0, 0);
         GraphSizeX = GraphMaskWindow.rect.width;
         GraphSizeY = GraphMaskWindow.rect.height;
+        GraphScaleY = 20;
     }
 
     private IEnumerator PlotPoints()

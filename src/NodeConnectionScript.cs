@@ -358,7 +358,7 @@ public class NodeConnectionScript : MonoBehaviour
                     SetNodeType(type, node, oldType);  //update the node
                     var temp = NodeObj01Connection[0].transform.parent.parent.gameObject.GetComponent<NodeConnectionScript>();
                     temp.SetNodeType(type, NodeObj01Connection[0], oldType); //recall this function to test the other connection types.
-                    Node1AssocitatedObject = NodeObj01Connection[0];
+                    Node1AssocitatedObject = type != "Standard" ? NodeObj01Connection[0] : null;
                 }
                 else
                 {
@@ -411,7 +411,7 @@ public class NodeConnectionScript : MonoBehaviour
                     SetNodeType(type, node, oldType);  //update the node
                     var temp = NodeObj02Connection[0].transform.parent.parent.gameObject.GetComponent<NodeConnectionScript>();
                     temp.SetNodeType(type, NodeObj02Connection[0], oldType); //recall this function to test the other connection types.
-                    Node2AssocitatedObject = NodeObj02Connection[0];
+                    Node2AssocitatedObject = type != "Standard" ? NodeObj02Connection[0] : null;
                 }
                 else
                 {

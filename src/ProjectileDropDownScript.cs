@@ -83,22 +83,30 @@ public class ProjectileDropDownScript : MonoBehaviour, IPointerExitHandler, IPoi
 
     void OnEnable()
     {
+        // The handler stays subscribed while the panel is hidden, so it is removed first to be
+        // added only once.
+        GUIScript.OnSimulate -= OnSimulation;
         GUIScript.OnSimulate += OnSimulation;
         MainCamera = CameraObject.GetComponent<Camera>();
         gUIScript = GameObject.Find("Canvas").GetComponent<GUIScript>();
         DD = gameObject.GetComponent<Dropdown>();
         // The selection is read before the options are rebuilt, and the same index is applied to
-        // the new list. ClearOptions may have changed DD.value by then.
+        // the new list if it still holds that many. ClearOptions may have changed DD.value by then.
         var SelectedOption = DD.value;
         UpdateDropdownOptions();
         // Rebuilding the options also shows the numbers, so they are hidden straight away when the
         // panel is enabled.
         HideProjectileNumbers();
-        if (ProjectilesList.Count > 0)
+        if (ProjectilesList.Count > SelectedOption)
         {
             CurrentProjectile = ProjectilesList[SelectedOption];
             UpdateGraphs();
         }
+    }
+
+    void OnDestroy()
+    {
+        GUIScript.OnSimulate -= OnSimulation;
     }
 
     //! \fn void OnSimulation()

@@ -35,6 +35,7 @@ public static class SaveLoadManagement
     /// </summary>
     private static AssemblyData ConvertToSerializableClass(GameObject Assy) {
         AssemblyData newAssemblyData = new AssemblyData();
+        newAssemblyData.AssemblyElements = new AssemblyElement[Assy.transform.childCount];
         int count = 0;
 
         //Foreach item in Transform, must contain node connection script
@@ -46,13 +47,13 @@ public static class SaveLoadManagement
             // Element kind is known only from Unity's "(Clone)" instance name, so renaming a child
             // or instantiating differently loses its kind.
             if (item.name == "Structure Element(Clone)")
-                newAssemblyElement.prefab = Resources.Load("Prefabs/Structure Element") as GameObject;
+                newAssemblyElement.prefabPath = "Prefabs/Structure Element";
             else if(item.name == "Projectile(Clone)")
-                newAssemblyElement.prefab = Resources.Load("Prefabs/Projectile") as GameObject;
+                newAssemblyElement.prefabPath = "Prefabs/Projectile";
             else if(item.name == "Track(Clone)")
-                newAssemblyElement.prefab = Resources.Load("Prefabs/Track") as GameObject;
+                newAssemblyElement.prefabPath = "Prefabs/Track";
             else {
-                // An unknown kind leaves prefab null, and loading skips null-prefab entries.
+                // An unknown kind leaves prefabPath empty, and loading skips such entries.
                 Debug.Log("Add alternative conditions here");
             }
 
@@ -64,8 +65,6 @@ public static class SaveLoadManagement
             newAssemblyElement.Node1Position = ncs.NodeObj01.transform.position;
             newAssemblyElement.Node2Position = ncs.NodeObj02.transform.position;
 
-            // The array is fixed at 100 entries; a 101st child throws an index exception and the
-            // save is lost.
             newAssemblyData.AssemblyElements[count] = newAssemblyElement;
             count++;
         }//end foreach structElement
@@ -74,7 +73,7 @@ public static class SaveLoadManagement
     }
 
     /// <summary>
-    /// Empty slots in the fixed array come back with a null prefab and are skipped.
+    /// Entries with no prefab path are skipped.
     /// </summary>
     private static GameObject ConvertFromSerializableClass(AssemblyData mainAssy) {
         //Create Main assembly
@@ -89,9 +88,9 @@ public static class SaveLoadManagement
 
         //instantiate and save all objects in the assemblyData class
         foreach (AssemblyElement item in mainAssy.AssemblyElements) {
-            if (item.prefab != null) {
+            if (!string.IsNullOrEmpty(item.prefabPath)) {
                 try {
-                    GameObject newGameObject = UnityEngine.Object.Instantiate(item.prefab);
+                    GameObject newGameObject = UnityEngine.Object.Instantiate(Resources.Load(item.prefabPath) as GameObject);
 
                     //Set Transform
                     newGameObject.transform.parent = mainAssemblyObject.transform;

@@ -51,6 +51,10 @@ public class StructEleScript : MonoBehaviour {
             Mathf.Pow((NodePoint02.x - NodePoint01.x), 2f))))), 90f + (57.29578f * Mathf.Atan((NodePoint01.z - NodePoint02.z)
             / (NodePoint02.x - NodePoint01.x))), 0f);
         }
+        // Nodes that share x and z have no heading (0/0); the base yaw of 90 is kept.
+        if (float.IsNaN(rotation.y)) {
+            rotation.y = 90f;
+        }
 
 
         Rectangle.transform.rotation = Quaternion.Euler(rotation);

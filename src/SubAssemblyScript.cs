@@ -16,6 +16,11 @@ public class SubAssemblyScript : MonoBehaviour {
         GUIScript.OnSimulate += OnSimulation;
     }
 
+    void OnDestroy() {
+        GUIScript.toggleEditMode -= ClearLists;
+        GUIScript.OnSimulate -= OnSimulation;
+    }
+
 	public void AddSplitJoint(GameObject locationObj, GameObject foreignSubAssembly) {
 		SplitJoint newSplitJoint = new SplitJoint();
 		newSplitJoint.setSplitJoint (locationObj, foreignSubAssembly);
@@ -50,9 +55,9 @@ public class SubAssemblyScript : MonoBehaviour {
             // Locking all three linear axes with free angular motion makes a hinge about the pivot
             // point.
             ConfigurableJoint myJoint = gameObject.AddComponent<ConfigurableJoint>();
-            // ConfigurableJoint.anchor is in local space, but this passes the pivot's world
-            // position.
-            myJoint.anchor = Obj.getPivotPt();
+            // ConfigurableJoint.anchor is in local space, so the pivot's world position is
+            // converted to this sub-assembly's space.
+            myJoint.anchor = transform.InverseTransformPoint(Obj.getPivotPt());
             myJoint.connectedBody = Obj.getRidgidbody();
             myJoint.xMotion = ConfigurableJointMotion.Locked;
             myJoint.yMotion = ConfigurableJointMotion.Locked;

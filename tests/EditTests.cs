@@ -37,12 +37,35 @@ public class EditTests : GameTest
         Near(Node(beam, 2).transform.position, Node(track, 1).transform.position);
         Assert.Equal(new[] { Node(beam, 2) }, Joins(Node(track, 1)));
         Assert.Equal(new[] { Node(track, 1) }, Joins(Node(beam, 2)));
-        Transform rectangle = track.transform.GetChild(1);
-        Vector3 from = Node(track, 1).transform.position, to = Node(track, 2).transform.position;
+        Spans(track);
+    }
+
+    /// <summary>The element's Rectangle reaches from one of its nodes to the other.</summary>
+    private static void Spans(GameObject element)
+    {
+        Transform rectangle = element.transform.GetChild(1);
+        Vector3 from = Node(element, 1).transform.position, to = Node(element, 2).transform.position;
         Near((from + to) / 2, rectangle.position);
         Assert.Equal(Vector3.Distance(from, to), rectangle.localScale.z, 4);
         Vector3 end = rectangle.position + rectangle.rotation * new Vector3(0, 0, rectangle.localScale.z / 2);
         Assert.True(end == from || end == to, $"the rectangle's end {end} is on neither node");
+    }
+
+    [Fact]
+    public void BeamAndTrackStoodUprightInASideViewSpanTheirNodes()
+    {
+        Play("key 4", "wait 60");
+        GameObject foot = Place("StructureElementButton", 400, 150);
+        GameObject beam = Place("StructureElementButton", 400, 300);
+        GameObject track = Place("TrackButton", 400, 450);
+        Drag(Node(beam, 2), MouseAt(Node(foot, 1)));
+        Drag(Node(track, 2), MouseAt(Node(foot, 1)));
+        foreach (GameObject upright in new[] { beam, track })
+        {
+            Vector3 from = Node(upright, 1).transform.position, to = Node(upright, 2).transform.position;
+            Assert.True(from.x == to.x && from.z == to.z && from.y != to.y, $"{from} is not above or below {to}");
+            Spans(upright);
+        }
     }
 
     [Fact]

@@ -43,8 +43,16 @@ public class SaveLoadTests : GameTest
         Play("type /Canvas/SavePanel/NameInput bridge", "click /Canvas/SavePanel/SubmitButton");
         Assert.Null(Find("/Canvas/SavePanel"));
         string json = File.ReadAllText(Path.Combine(DataPath, "bridge.phys"));
-        Assert.Matches("\"prefab\":{\"instanceID\":[1-9]", json);
+        Assert.Contains("\"prefabPath\":\"Prefabs/Track\"", json);
         Assert.Contains("\"Node1Type\":\"Pivot\"", json);
+    }
+
+    [Fact]
+    public void SubmitWritesEveryElementOfAnAssemblyOfMoreThanAHundred()
+    {
+        for (int i = 0; i < 98; i++) Place("StructureElementButton", 650, 500);
+        Play("click /Canvas/SaveButton", "type /Canvas/SavePanel/NameInput big", "click /Canvas/SavePanel/SubmitButton");
+        Assert.Equal(101, File.ReadAllText(Path.Combine(DataPath, "big.phys")).Split("\"prefabPath\":\"Prefabs/").Length - 1);
     }
 
     [Fact]
@@ -68,6 +76,18 @@ public class SaveLoadTests : GameTest
         GameObject projectile = Elements[2];
         Drag(Node(projectile, 2), "mouse 500 100");
         Near(new Vector3(500, 100, 0), OnScreen(Node(projectile, 2)));
+    }
+
+    [Fact]
+    public void LoadOfFewerProjectilesWhileGraphSettingsAreHiddenLeavesTheirDropdownsWorking()
+    {
+        Play("click /Canvas/SaveButton", "type /Canvas/SavePanel/NameInput bridge", "click /Canvas/SavePanel/SubmitButton");
+        Place("ProjectileButton", 650, 450);
+        Play("enter /Canvas/EditPanel/GraphingPanel1Settings/ProjectileDropdown", "choose /Canvas/EditPanel/GraphingPanel1Settings/ProjectileDropdown Projectile 1",
+            "leave /Canvas/EditPanel/GraphingPanel1Settings/ProjectileDropdown", "click /Canvas/EditPanel/SimulateButton",
+            "click /Canvas/LoadButton", "type /Canvas/LoadPanel/NameInput bridge", "click /Canvas/LoadPanel/SubmitButton");
+        Assert.DoesNotContain("Exception", Play("click /Canvas/SimulationPanel/EditButton", "wait 3"));
+        Assert.Equal(new[] { "Projectile 0" }, Find("/Canvas/EditPanel/GraphingPanel1Settings/ProjectileDropdown").GetComponent<Dropdown>().options.Select(o => o.text));
     }
 
     [Fact]

@@ -56,7 +56,13 @@ public class SimulationTests : GameTest
     {
         Play("click /Canvas/EditPanel/SimulateButton", "click /Canvas/SimulationPanel/StartButton");
         Vector3 ballAt = ball.transform.GetChild(1).position, freeBallAt = freeBall.transform.GetChild(1).position;
+        List<GameObject> followed = Assembly.getObjList();
+        float top = followed.Max(o => o.transform.position.y);
         Play("wait 60");
+        // The camera centres on the heights the assembly has spanned, down to where it has fallen.
+        float bottom = followed.Min(o => o.transform.position.y);
+        Assert.True(top > 0 && bottom < -1, $"spanned {bottom} to {top}");
+        Assert.InRange(Camera.main.transform.position.y, (top + bottom) / 2 - 0.3f, (top + bottom) / 2 + 0.3f);
         Assert.Null(Find("/Canvas/SimulationPanel/StartButton"));
         Assert.DoesNotContain(Elements, s => s.GetComponent<FixedJoint>() != null);
         Near(ballAt, ball.transform.GetChild(1).position);
@@ -131,8 +137,10 @@ public class SimulationTests : GameTest
     [Fact]
     public void ReadoutsShowTheChosenProjectileWhileRunning()
     {
-        Play("click /Canvas/EditPanel/SimulateButton", "click /Canvas/SimulationPanel/StartButton", "enter /Canvas/SimulationPanel/ProjectileDropdown",
-            "choose /Canvas/SimulationPanel/ProjectileDropdown Projectile 1", "leave /Canvas/SimulationPanel/ProjectileDropdown", "wait 60");
+        Play("click /Canvas/EditPanel/SimulateButton");
+        // Each of the three dropdowns updates once, though the panels were hidden and shown again.
+        Assert.Equal(3, Play("click /Canvas/SimulationPanel/StartButton").Split("Updating Graphs").Length - 1);
+        Play("enter /Canvas/SimulationPanel/ProjectileDropdown", "choose /Canvas/SimulationPanel/ProjectileDropdown Projectile 1", "leave /Canvas/SimulationPanel/ProjectileDropdown", "wait 60");
         float elapsed = float.Parse(Text("/Canvas/SimulationPanel/ElapsedTime"));
         Vector3 velocity = new Vector3(0, freeBall.GetComponent<ProjectileScript>().GetVelocity('y'), 0);
         Assert.Equal(velocity.ToString(), Text("/Canvas/SimulationPanel/Velocity/Values"));

@@ -279,11 +279,13 @@ namespace UnityEngine
             StopInactiveRoutines();
         }
 
+        /// <summary>OnDestroy to the scripts under go that were awoken, as each is marked destroyed.</summary>
         private static void MarkDestroyed(GameObject go)
         {
             go.destroyed = true;
             foreach (Component component in go.components)
             {
+                if (component is MonoBehaviour script && script.awoken) Send(script, "OnDestroy");
                 component.destroyed = true;
                 components.Remove(component);
             }

@@ -256,7 +256,7 @@ namespace UnityEngine
             return parent == null ? inParent : parent.TransformPoint(inParent);
         }
 
-        internal Vector3 InverseTransformPoint(Vector3 world)
+        public Vector3 InverseTransformPoint(Vector3 world)
         {
             Vector3 inParent = parent == null ? world : parent.InverseTransformPoint(world);
             Vector3 unrotated = Quaternion.Inverse(m_LocalRotation) * (inParent - m_LocalPosition);
