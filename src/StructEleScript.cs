@@ -37,18 +37,17 @@ public class StructEleScript : MonoBehaviour {
 
         //heavy trig function
         if (NodePoint01.x <= NodePoint02.x) {
-            // 57.29578 converts radians to degrees. X tilt is elevation: atan of height difference
-            // over horizontal distance. Y turns by the xz heading plus 90 so the local z axis runs
-            // node to node.
-            rotation = new Vector3(57.29578f * (Mathf.Atan((NodePoint01.y - NodePoint02.y) / (Mathf.Sqrt(Mathf.Pow((NodePoint01.z - NodePoint02.z), 2f) +
-            Mathf.Pow((NodePoint02.x - NodePoint01.x), 2f))))), 90f + (57.29578f * Mathf.Atan((NodePoint01.z - NodePoint02.z)
+            // X tilt is elevation: atan of height difference over horizontal distance. Y turns by the
+            // xz heading plus 90 so the local z axis runs node to node.
+            rotation = new Vector3(Mathf.Rad2Deg * (Mathf.Atan((NodePoint01.y - NodePoint02.y) / (Mathf.Sqrt(Mathf.Pow((NodePoint01.z - NodePoint02.z), 2f) +
+            Mathf.Pow((NodePoint02.x - NodePoint01.x), 2f))))), 90f + (Mathf.Rad2Deg * Mathf.Atan((NodePoint01.z - NodePoint02.z)
             / (NodePoint02.x - NodePoint01.x))), 0f);
         }
         else {
             // When node1 lies right of node2 the pitch sign flips to keep the tilt on the correct
             // side.
-            rotation = new Vector3(-57.29578f * (Mathf.Atan((NodePoint01.y - NodePoint02.y) / (Mathf.Sqrt(Mathf.Pow((NodePoint01.z - NodePoint02.z), 2f) +
-            Mathf.Pow((NodePoint02.x - NodePoint01.x), 2f))))), 90f + (57.29578f * Mathf.Atan((NodePoint01.z - NodePoint02.z)
+            rotation = new Vector3(-Mathf.Rad2Deg * (Mathf.Atan((NodePoint01.y - NodePoint02.y) / (Mathf.Sqrt(Mathf.Pow((NodePoint01.z - NodePoint02.z), 2f) +
+            Mathf.Pow((NodePoint02.x - NodePoint01.x), 2f))))), 90f + (Mathf.Rad2Deg * Mathf.Atan((NodePoint01.z - NodePoint02.z)
             / (NodePoint02.x - NodePoint01.x))), 0f);
         }
         // Nodes that share x and z have no heading (0/0); the base yaw of 90 is kept.

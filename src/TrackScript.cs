@@ -35,9 +35,9 @@ public class TrackScript : MonoBehaviour {
             // When both nodes share an x value, the yaw term divides by zero and Atan of an
             // infinity gives +-90 degrees, so yaw becomes 0 or 180; if they also share z, the
             // quotient is NaN and the base yaw of 90 is kept below.
-            rotation = new Vector3((float)(180/Mathf.PI)*Mathf.Atan((NodePoint01.y - NodePoint02.y)/Mathf.Sqrt(Mathf.Pow(NodePoint01.z - NodePoint02.z, 2) + Mathf.Pow(NodePoint02.x - NodePoint01.x, 2))), 90+(float)(180/Mathf.PI)*Mathf.Atan((NodePoint01.z - NodePoint02.z)/(NodePoint02.x - NodePoint01.x)), 0);
+            rotation = new Vector3(Mathf.Rad2Deg*Mathf.Atan((NodePoint01.y - NodePoint02.y)/Mathf.Sqrt(Mathf.Pow(NodePoint01.z - NodePoint02.z, 2) + Mathf.Pow(NodePoint02.x - NodePoint01.x, 2))), 90+Mathf.Rad2Deg*Mathf.Atan((NodePoint01.z - NodePoint02.z)/(NodePoint02.x - NodePoint01.x)), 0);
         } else {
-            rotation = new Vector3(-(float)(180/Mathf.PI)*Mathf.Atan((NodePoint01.y - NodePoint02.y)/Mathf.Sqrt(Mathf.Pow(NodePoint01.z - NodePoint02.z, 2) + Mathf.Pow(NodePoint02.x - NodePoint01.x, 2))), 90+(float)(180/Mathf.PI)*Mathf.Atan((NodePoint01.z - NodePoint02.z)/(NodePoint02.x - NodePoint01.x)), 0);
+            rotation = new Vector3(-Mathf.Rad2Deg*Mathf.Atan((NodePoint01.y - NodePoint02.y)/Mathf.Sqrt(Mathf.Pow(NodePoint01.z - NodePoint02.z, 2) + Mathf.Pow(NodePoint02.x - NodePoint01.x, 2))), 90+Mathf.Rad2Deg*Mathf.Atan((NodePoint01.z - NodePoint02.z)/(NodePoint02.x - NodePoint01.x)), 0);
         }
         if(float.IsNaN(rotation.y)) {
             rotation.y = 90;

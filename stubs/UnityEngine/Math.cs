@@ -159,7 +159,7 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180;
-        internal const float Rad2Deg = 180 / PI;
+        public const float Rad2Deg = 180 / PI;
 
         public static float Atan(float f) => (float)Math.Atan(f);
         public static float Tan(float f) => (float)Math.Tan(f);
