@@ -100,7 +100,7 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
-        /// <summary>An all-zero quaternion, as src passes to Instantiate, stands for no rotation.</summary>
+        /// <summary>An all-zero quaternion stands for no rotation.</summary>
         internal Quaternion OrIdentity() => x == 0 && y == 0 && z == 0 && w == 0 ? identity : this;
 
         internal static Quaternion AngleAxis(float degrees, Vector3 axis)
