@@ -277,7 +277,7 @@ public class AssemblyManagementScript : MonoBehaviour {
                     NodePos = VeiwCamera.WorldToScreenPoint(Node[i].transform.position);
                     // Range is recomputed per node from depth, so nearer nodes get a larger click
                     // box.
-                    intersectionRange = (float)RangeMultiplier/VeiwCamera.WorldToScreenPoint(Node[i].transform.position).z;
+                    intersectionRange = RangeMultiplier/VeiwCamera.WorldToScreenPoint(Node[i].transform.position).z;
                     if((NodePos.x - intersectionRange < MousePos.x && MousePos.x < NodePos.x + intersectionRange && NodePos.y - intersectionRange < MousePos.y && MousePos.y < NodePos.y + intersectionRange)) {                    
                         if(Input.GetMouseButtonDown(0)) {
                             // One object at a time can be placed
@@ -404,7 +404,7 @@ public class AssemblyManagementScript : MonoBehaviour {
             if(OtherNodes.Count != 0) {
                 for(int i = 0; i < OtherNodes.Count; i++) {
                     Vector3 OtherNodePos = VeiwCamera.WorldToScreenPoint(OtherNodes[i].transform.position);
-                    intersectionRange = (float)RangeMultiplier/OtherNodePos.z;
+                    intersectionRange = RangeMultiplier/OtherNodePos.z;
 
                     // Check node positions and snap node if close enough
                     if((OtherNodePos.x - intersectionRange < mousePos.x && mousePos.x < OtherNodePos.x + intersectionRange && OtherNodePos.y - intersectionRange < mousePos.y && mousePos.y < OtherNodePos.y + intersectionRange)) {

@@ -328,7 +328,7 @@ public class GUIScript : MonoBehaviour {
 	{
 		// Depends on the NoticePanel hierarchy: the message text is child 2 of the panel's first
 		// child.
-		Text messages = NoticePanel.transform.GetChild(0).GetChild(2).gameObject.GetComponent<Text>() as Text;
+		Text messages = NoticePanel.transform.GetChild(0).GetChild(2).gameObject.GetComponent<Text>();
 		messages.text = message;
 		NoticePanel.SetActive(true);
 	}

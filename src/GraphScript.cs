@@ -270,7 +270,7 @@ public class GraphScript : MonoBehaviour
         Dropdown Listener = dropdown.GetComponent<Dropdown>();
         // The dropdown option text must match one of the case labels in PlotPoints exactly, or
         // nothing is plotted.
-        ProjAttribute = Listener.options[Listener.value].text.ToString();
+        ProjAttribute = Listener.options[Listener.value].text;
     }
 
     public void SetAxis(GameObject dropdown)
@@ -279,7 +279,7 @@ public class GraphScript : MonoBehaviour
         Debug.Log(Listener.captionText.ToString());
         // Only the first character of the option text is kept, so option labels must begin with
         // the axis letter.
-        Axis = Listener.options[Listener.value].text.ToString()[0];
+        Axis = Listener.options[Listener.value].text[0];
     }
 
     public IEnumerator setElapsedTimeText()

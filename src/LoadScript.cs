@@ -189,7 +189,7 @@ public class LoadScript : MonoBehaviour
         Text ButtonText = CalledFrom.transform.GetChild(0).gameObject.GetComponent<Text>();
         // The button shows the name without its extension, which is the same form OnSubmit
         // expects.
-        var FileString = ButtonText.text.ToString();    //Update the text input box with the selected file name.
+        var FileString = ButtonText.text;    //Update the text input box with the selected file name.
         TextInputBox.GetComponent<InputField>().text = FileString;
     }
 

@@ -77,7 +77,7 @@ public static class SaveLoadManagement
     /// </summary>
     private static GameObject ConvertFromSerializableClass(AssemblyData mainAssy) {
         //Create Main assembly
-        GameObject mainAssemblyObject = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/MainAssembly") as GameObject) as GameObject;
+        GameObject mainAssemblyObject = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/MainAssembly") as GameObject);
         mainAssemblyObject.name = "MainAssembly";
 
         //set the main assembly object to the gui script

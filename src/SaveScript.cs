@@ -86,7 +86,7 @@ public class SaveScript : MonoBehaviour {
     public void OnItemClicked (GameObject CalledFrom) {
         // The label text is the file name without extension, so picking it and submitting
         // overwrites that save.
-        string item = CalledFrom.transform.GetChild(0).gameObject.GetComponent<Text>().text.ToString();
+        string item = CalledFrom.transform.GetChild(0).gameObject.GetComponent<Text>().text;
         TextInputBox.GetComponent<InputField>().text = item;
     }
 }
