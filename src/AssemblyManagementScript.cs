@@ -74,8 +74,7 @@ public class AssemblyManagementScript : MonoBehaviour {
     /// Returns a new list, so changing it leaves Node and Projectiles untouched.
     /// </summary>
     public List<GameObject> getObjList() {
-        List<GameObject> updatedList = Node.Concat(Projectiles).ToList();
-        return updatedList;
+        return Node.Concat(Projectiles).ToList();
     }
 
     public void RemoveNode(GameObject node) {
@@ -567,9 +566,8 @@ public class AssemblyManagementScript : MonoBehaviour {
     /// discarded, as VisitedList is filled in place.
     /// </summary>
     private List<GameObject> DepthFirstTrav(GameObject Obj, List<GameObject> VisitedList) {
-        List<GameObject> NeighborList = new List<GameObject>();
         NodeConnectionScript NCS = Obj.GetComponent<NodeConnectionScript>();
-        NeighborList = NCS.getConnectionList();
+        List<GameObject> NeighborList = NCS.getConnectionList();
         VisitedList.Add(Obj);
         for(int i = 0; i < NeighborList.Count; i++) {
             if(!VisitedList.Contains(NeighborList[i])) {

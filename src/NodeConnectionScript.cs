@@ -556,7 +556,7 @@ public class NodeConnectionScript : MonoBehaviour
 	 */
     public List<GameObject> GetNodeList(GameObject node)
     {
-        var temp = new List<GameObject>();
+        List<GameObject> temp;
 
         //Update the items in the list.
         if (node == NodeObj01)    //Depending on the original option, should remove based accordingly

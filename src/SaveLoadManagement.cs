@@ -26,8 +26,7 @@ public static class SaveLoadManagement
         // Only element prefabs, node types and node positions are restored; joints come back from
         // node types through OnObjectLoaded.
         AssemblyData data = JsonUtility.FromJson<AssemblyData>(jsonString);
-        GameObject LoadedAssembly = ConvertFromSerializableClass(data);
-        return LoadedAssembly;
+        return ConvertFromSerializableClass(data);
     }
 
     /// <summary>

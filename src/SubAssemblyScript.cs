@@ -100,13 +100,11 @@ public class SubAssemblyScript : MonoBehaviour {
         }
 
         public Vector3 getPivotPt() {
-            Vector3 temp = pivotPoint.transform.position;
-            return temp;
+            return pivotPoint.transform.position;
         }
 
         public Rigidbody getRidgidbody() {
-            Rigidbody temp = foreignBody.GetComponent<Rigidbody>();
-            return temp;
+            return foreignBody.GetComponent<Rigidbody>();
         }
 	}
 
@@ -125,13 +123,11 @@ public class SubAssemblyScript : MonoBehaviour {
 		}
 
 		public Vector3 getSplitJointPt(){
-			Vector3 temp = SplitJointPoint.transform.position;
-			return temp;
+			return SplitJointPoint.transform.position;
 		}
 
 		public Rigidbody getRidgidbody(){
-			Rigidbody temp = foreignBody.GetComponent<Rigidbody> ();
-			return temp;
+			return foreignBody.GetComponent<Rigidbody> ();
 		}
 
 		public void setFixedJoint(FixedJoint FJ){
