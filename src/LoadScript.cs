@@ -135,7 +135,7 @@ public class LoadScript : MonoBehaviour
                 // depend on them.
                 LoadedObject.GetComponent<AssemblyManagementScript>().ReconstructConnections();  //After reloading all of the objects in the scene, ensure the connectios are re-established, for saving reasons.
 
-                bool WasEdit = false;
+                bool WasInSimulationMode = false;
 
                 // A load is always processed in edit mode. If the GUI was not editing, the
                 // assembly is put into edit mode and, after it is registered, the GUI is switched
@@ -143,14 +143,14 @@ public class LoadScript : MonoBehaviour
                 LoadedObject.GetComponent<AssemblyManagementScript>().OnEditMode();
                 if (!gUIScript.isEditing())	//Ensure the assembly is in edit mode for updating its saveable status.
                 {
-                    WasEdit = true;
+                    WasInSimulationMode = true;
                 }
                 gUIScript.setMainAssembly(LoadedObject);
                 // The listing is refreshed while the panel is still active, just before it hides
                 // itself.
                 UpdateFileList(); //Update the file list
 
-                if (WasEdit)   //Set it back to the mode it was previously (done to double check the assembly is valid).
+                if (WasInSimulationMode)   //Set it back to the mode it was previously (done to double check the assembly is valid).
                 {
                     gUIScript.SimulationMode();
                 }
