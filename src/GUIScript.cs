@@ -13,7 +13,7 @@ public class GUIScript : MonoBehaviour {
 	private AssemblyManagementScript assemblyManagementScript;
 	private GameObject SimulationPanel;  // In game GUI
 	private GameObject EditPanel;  // In Game GUI
-	private GameObject currentAssembly;  // Duplicate of MainAssembly used to save the System state.
+	private GameObject savedAssembly;  // Duplicate of MainAssembly used to save the System state.
 	private GameObject StartButton;
 	private GameObject SavePanel;
 	private GameObject LoadPanel;
@@ -64,12 +64,12 @@ public class GUIScript : MonoBehaviour {
 	{
 		// With no saved copy, for instance before any simulation has run, the old assembly is kept
 		// and the current script is returned unchanged.
-		if(currentAssembly != null)
+		if(savedAssembly != null)
 		{
 			// Destroy runs at the end of the frame, so the old assembly still exists until then.
 			Destroy(old);
-			currentAssembly.SetActive(true);
-			MainAssembly = currentAssembly;
+			savedAssembly.SetActive(true);
+			MainAssembly = savedAssembly;
 			// Renamed so that lookups by "MainAssembly" in other scripts find this copy.
 			MainAssembly.name = "MainAssembly";
 			assemblyManagementScript = MainAssembly.GetComponent<AssemblyManagementScript>();
@@ -182,8 +182,8 @@ public class GUIScript : MonoBehaviour {
 		SimulationPanel.SetActive(true);
 	    // Snapshots the assembly before simulating so edit or reset can restore it; it is kept
 	    // inactive until then.
-	    currentAssembly  = Instantiate(MainAssembly, new Vector3(0,0,0), Quaternion.identity);
-	    currentAssembly.SetActive(false);
+	    savedAssembly  = Instantiate(MainAssembly, new Vector3(0,0,0), Quaternion.identity);
+	    savedAssembly.SetActive(false);
 	    if (MainAssembly != null)
 	    {
 	        assemblyManagementScript.OnSimulationMode();
