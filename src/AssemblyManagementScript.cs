@@ -597,7 +597,7 @@ public class AssemblyManagementScript : MonoBehaviour {
         // Anchors Nodes
         for(int i = 0; i < Anchors.Count; i++) {
             SubAssemblyScript TempSubAssemblyScript = Anchors[i].transform.parent.parent.parent.gameObject.GetComponent<SubAssemblyScript>();
-            TempSubAssemblyScript.IsAnchored(true);
+            TempSubAssemblyScript.SetAnchored(true);
         }
         // Apply physics to all nodes
         foreach(GameObject ParentObj in SubAssembly) {

@@ -33,7 +33,7 @@ public class SubAssemblyScript : MonoBehaviour {
         Pivots.Add(newPivot);
     }
 
-    public void IsAnchored(bool set) {
+    public void SetAnchored(bool set) {
         anchored = set;
     }
 
