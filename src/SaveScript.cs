@@ -29,7 +29,7 @@ public class SaveScript : MonoBehaviour {
             Destroy(item.gameObject);
         }//clear past list
 
-        Vector2 ButtonMember = new Vector2(0, 1);
+        Vector2 ButtonLocal = new Vector2(0, 1);
 
         DirectoryInfo Directory = new DirectoryInfo(Application.persistentDataPath + "/");
         FileInfo[] DirFiles = Directory.GetFiles();
@@ -50,7 +50,7 @@ public class SaveScript : MonoBehaviour {
             NewButton.transform.GetChild(0).gameObject.GetComponent<Text>().text = Path.GetFileNameWithoutExtension(file.Name);
             RectTransform rect = NewButton.GetComponent<RectTransform>();
 
-            rect.anchorMax = new Vector2(1f, ButtonMember.y);
+            rect.anchorMax = new Vector2(1f, ButtonLocal.y);
             // Each button takes an equal 1/n slice of the content height, stacked downward; with 4
             // files the first spans anchors 1.0 to 0.75, the next 0.75 to 0.5.
             rect.anchorMin = new Vector2(0, rect.anchorMax.y-(1f/DesiredFiles.Count));
@@ -62,7 +62,7 @@ public class SaveScript : MonoBehaviour {
             // button.
             NewButton.GetComponent<Button>().onClick.AddListener(() => OnItemClicked(NewButton));
 
-            ButtonMember = rect.anchorMin;
+            ButtonLocal = rect.anchorMin;
         }
     }
 
